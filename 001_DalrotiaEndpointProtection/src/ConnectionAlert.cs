@@ -37,7 +37,7 @@ namespace Dalrotia.EndpointProtection
         public string Sid { get; set; }
 
         /// <summary>
-        /// Direction is a plain bool here, while ConnectionRule uses the Direction type; values are
+        /// Direction is a plain bool here, while ConnectionRule uses the ConnectionDirection type; values are
         /// not interchangeable between the two.
         /// </summary>
         [DataMember(Name = "inbound")]

@@ -18,7 +18,7 @@ namespace Dalrotia.EndpointProtection
         ///     Direction of the connection.
         /// </summary>
         [DataMember(Name = "direction")]
-        public Direction Direction { get; set; }
+        public ConnectionDirection Direction { get; set; }
 
         /// <summary>
         ///     Connection Family (IPv4/IPv6).

@@ -1,0 +1,9 @@
+namespace Dalrotia.EndpointProtection
+{
+    /// <summary>
+    /// Direction of a connection.
+    /// </summary>
+    public enum ConnectionDirection
+    {
+    }
+}

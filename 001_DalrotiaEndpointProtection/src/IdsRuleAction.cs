@@ -1,0 +1,9 @@
+namespace Dalrotia.EndpointProtection
+{
+    /// <summary>
+    /// Action of a network anomaly rule.
+    /// </summary>
+    public enum IdsRuleAction
+    {
+    }
+}

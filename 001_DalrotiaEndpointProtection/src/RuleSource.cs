@@ -1,0 +1,9 @@
+namespace Dalrotia.EndpointProtection
+{
+    /// <summary>
+    /// Source of a firewall rule.
+    /// </summary>
+    public enum RuleSource
+    {
+    }
+}
