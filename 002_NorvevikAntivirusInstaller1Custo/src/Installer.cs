@@ -108,7 +108,9 @@ internal class Installer
             .FlatMapAsync(InstallInstaller2Package)
             .MapAsync(LaunchInstaller2)
             .MatchAsync(
-                async (ActionResult successCode) => await WaitForSdkInstalled().ConfigureAwait(false),
+                async (ActionResult launchResult) => launchResult == ActionResult.Success
+                    ? await WaitForSdkInstalled().ConfigureAwait(false)
+                    : launchResult,
                 (ActionResult errorActionResult) => Task.FromResult(errorActionResult));
 
         return result;

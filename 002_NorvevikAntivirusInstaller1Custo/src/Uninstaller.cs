@@ -48,7 +48,7 @@ internal class Uninstaller
         this.registryService = registryService;
     }
 
-    public async Task<ActionResult> UninstallAsync(bool isRollback)
+    public async Task<ActionResult> UninstallAsync(bool isRollback = false)
     {
         var result = true;
         try

@@ -1,0 +1,11 @@
+namespace Norvevik.Antivirus.ApiClient.EventArgs;
+
+public class DownloadProgressEventArgs : System.EventArgs
+{
+    public DownloadProgressEventArgs(int progressPercentage)
+    {
+        ProgressPercentage = progressPercentage;
+    }
+
+    public int ProgressPercentage { get; }
+}
