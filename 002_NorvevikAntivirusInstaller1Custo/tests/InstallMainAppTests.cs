@@ -28,6 +28,12 @@ public class InstallMainAppTests : IDisposable
     private static readonly string RepoRoot = FindRepoRoot();
     private static readonly string RegistryPath = ConfigurationManager.AppSettings["RegistryPath"];
 
+    static InstallMainAppTests()
+    {
+        Environment.SetEnvironmentVariable("PATH",
+            Path.Combine(RepoRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    }
+
     private readonly string programFiles = Path.Combine(Path.GetTempPath(), "gd-tests-" + Guid.NewGuid());
     private readonly List<string> log = new();
     private readonly List<SessionActionInfo> steps = new();
@@ -44,8 +50,6 @@ public class InstallMainAppTests : IDisposable
 
         Directory.CreateDirectory(programFiles);
         Environment.SetEnvironmentVariable("ProgramW6432", programFiles);
-        Environment.SetEnvironmentVariable("PATH",
-            Path.Combine(RepoRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         StartApi(Path.Combine(RepoRoot, "stubs", "ApiServer", "packages"));
     }
 
