@@ -100,6 +100,17 @@ internal class Installer
         var loadLogMessage = localAppLocation.HasValue ? "Package is loaded" : "Failed to load Package";
         logger.LogInformation(loadLogMessage);
 
+        // Both events are named and created in the "Global\" namespace, so the launched app can
+        // open them from another session. Whichever side runs first creates them, and the other
+        // side opens the existing ones. They stay open until the install ends.
+        using var successSignal = new EventWaitHandle(false, EventResetMode.ManualReset, InstallSuccessEventName,
+            out var _);
+        using var errorSignal = new EventWaitHandle(false, EventResetMode.ManualReset, InstallErrorEventName, out var _);
+        // These events are manual-reset, so a signal left over from an earlier run would stay set.
+        // Clearing them before the app is launched means only a signal from this launch is counted.
+        successSignal.Reset();
+        errorSignal.Reset();
+
         // The chain runs only while each step yields a value. A missing download becomes Failure.
         // Any ActionResult carried as the exception value (UserExit or Failure) skips the later
         // steps and is returned as it stands. A successful launch then waits for the app's signal.
@@ -109,27 +120,16 @@ internal class Installer
             .MapAsync(LaunchInstaller2)
             .MatchAsync(
                 async (ActionResult launchResult) => launchResult == ActionResult.Success
-                    ? await WaitForSdkInstalled().ConfigureAwait(false)
+                    ? await WaitForSdkInstalled(successSignal, errorSignal).ConfigureAwait(false)
                     : launchResult,
                 (ActionResult errorActionResult) => Task.FromResult(errorActionResult));
 
         return result;
     }
 
-    private Task<ActionResult> WaitForSdkInstalled()
+    private Task<ActionResult> WaitForSdkInstalled(EventWaitHandle successSignal, EventWaitHandle errorSignal)
     {
         logger.LogInformation("Wait for Installer2 response");
-
-        // Both events are named and created in the "Global\" namespace, so the launched app can
-        // open them from another session. Whichever side runs first creates them, and the other
-        // side opens the existing ones.
-        var successSignal = new EventWaitHandle(false, EventResetMode.ManualReset, InstallSuccessEventName,
-            out var _);
-        var errorSignal = new EventWaitHandle(false, EventResetMode.ManualReset, InstallErrorEventName, out var _);
-        // These events are manual-reset, so a signal left over from an earlier run would stay set.
-        // Clearing them here means only a signal raised after this point is counted.
-        successSignal.Reset();
-        errorSignal.Reset();
 
         var waitHandles = new WaitHandle[] { successSignal, errorSignal };
         var timeout = TimeSpan.FromMinutes(WaitTimeoutMin);

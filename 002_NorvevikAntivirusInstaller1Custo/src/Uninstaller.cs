@@ -223,7 +223,7 @@ internal class Uninstaller
 
         try
         {
-            var process = Process.Start(startInfo);
+            using var process = Process.Start(startInfo);
             // Output is read fully before WaitForExit so a full redirected pipe cannot block the
             // child and deadlock the wait.
             var output = process.StandardOutput.ReadToEnd();
