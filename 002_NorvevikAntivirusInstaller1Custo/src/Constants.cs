@@ -3,8 +3,7 @@ namespace Norvevik.Antivirus.Installer1.CustomActions;
 internal class Constants
 {
     /// <summary>
-    /// Name used in log messages for the main application installed after the older component is
-    /// removed.
+    /// Package name of the main application, installed after the older component is removed.
     /// </summary>
     internal const string Installer2PackageName = "GlobalDefender";
     internal const string WixLogPrefix = "CUSTOM ACTION";

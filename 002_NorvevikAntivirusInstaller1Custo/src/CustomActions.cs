@@ -150,7 +150,7 @@ public class CustomActions
             {
                 logger.LogInformation("Start Installer2 installation");
                 var installationResult =
-                    await installer.InstallAsync(PartnerId, silentMode, true);
+                    await installer.InstallAsync(PartnerId, silentMode, IsStableChannel);
                 
                 return installationResult;
             }

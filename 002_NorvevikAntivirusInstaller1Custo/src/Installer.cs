@@ -70,9 +70,9 @@ internal class Installer
 
         // The value is removed first so that a silent flag from an earlier run does not carry over
         // into a normal install.
-        registryService.DeleteValue("SilentMode");
+        registryService.DeleteValue(Constants.SilentModeRegistryValueName);
         if (isSilent)
-            registryService.WriteValue("SilentMode", "1");
+            registryService.WriteValue(Constants.SilentModeRegistryValueName, "1");
 
         var deviceId = generator.GetOrCreateCustomerId();
 
@@ -162,7 +162,7 @@ internal class Installer
         // An empty user SID means the packages are looked up for the current user.
         var packages = PackageManager.FindPackagesForUser(string.Empty);
 
-        var installer2Info = packages.FirstOrDefault(e => e.Id.Name == "GlobalDefender");
+        var installer2Info = packages.FirstOrDefault(e => e.Id.Name == Constants.Installer2PackageName);
 
         if (installer2Info != null)
         {

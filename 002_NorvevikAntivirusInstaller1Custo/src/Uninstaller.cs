@@ -65,7 +65,7 @@ internal class Uninstaller
             // The id is read before it is deleted so the uninstalled event below can still name
             // this device.
             var deviceId = generator.GetOrCreateCustomerId();
-            registryService.DeleteValue("SilentMode");
+            registryService.DeleteValue(Constants.SilentModeRegistryValueName);
             generator.DeleteCustomerId();
 
             // An SDK uninstall failure aborts the whole action with Failure before any reporting,
@@ -85,7 +85,7 @@ internal class Uninstaller
             await SendUninstalledEventAsync(deviceId);
 
             var installedPackages = packageManager.FindPackagesForUser(string.Empty);
-            var package = installedPackages.FirstOrDefault(p => p.Id.Name == "GlobalDefender");
+            var package = installedPackages.FirstOrDefault(p => p.Id.Name == Constants.Installer2PackageName);
             if (package != null)
             {
                 // The driver is stopped and its file deleted before the package is removed, since
