@@ -1,6 +1,4 @@
 using System.Runtime.Serialization;
-using Dalrotia.EndpointProtection;
-
 
 namespace Dalrotia.EndpointProtection
 {

@@ -1,5 +1,4 @@
 using System.Configuration;
-using Microsoft.Extensions.Logging;
 
 namespace Norvevik.Antivirus.Installer1.CustomActions;
 
@@ -7,8 +6,6 @@ internal class AppConfig
 {
     private const string ApiBasePathConfigKey = "ApiBasePath";
     private const string RegistryPathConfigKey = "RegistryPath";
-    
-    private readonly ILogger<AppConfig> logger;
     
     /// <summary>
     /// Reads app settings on every access, so an absent key yields null rather than a failure at

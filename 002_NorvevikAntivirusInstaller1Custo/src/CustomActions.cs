@@ -149,10 +149,7 @@ public class CustomActions
             try
             {
                 logger.LogInformation("Start Installer2 installation");
-                var installationResult =
-                    await installer.InstallAsync(PartnerId, silentMode, IsStableChannel);
-                
-                return installationResult;
+                return await installer.InstallAsync(PartnerId, silentMode, IsStableChannel);
             }
             catch (Exception ex)
             {

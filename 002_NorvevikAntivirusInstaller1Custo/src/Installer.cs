@@ -114,7 +114,7 @@ internal class Installer
         // The chain runs only while each step yields a value. A missing download becomes Failure.
         // Any ActionResult carried as the exception value (UserExit or Failure) skips the later
         // steps and is returned as it stands. A successful launch then waits for the app's signal.
-        var result = await localAppLocation
+        return await localAppLocation
             .WithException(ActionResult.Failure)
             .FlatMapAsync(InstallInstaller2Package)
             .MapAsync(LaunchInstaller2)
@@ -123,8 +123,6 @@ internal class Installer
                     ? await WaitForSdkInstalled(successSignal, errorSignal).ConfigureAwait(false)
                     : launchResult,
                 (ActionResult errorActionResult) => Task.FromResult(errorActionResult));
-
-        return result;
     }
 
     private Task<ActionResult> WaitForSdkInstalled(EventWaitHandle successSignal, EventWaitHandle errorSignal)
@@ -174,9 +172,8 @@ internal class Installer
                 // uses the same id.
                 var appId = installer2Info.Id.FamilyName + "!App";
                 var activationManager = new ApplicationActivationManagerClass();
-                uint processId;
                 var hr = activationManager.ActivateApplication(appId, _isSilent ? "--silent" : string.Empty,
-                    ActivateOptions.None, out processId);
+                    ActivateOptions.None, out _);
 
                 // A negative HRESULT means failure. In that case the app is started through
                 // Explorer instead of failing the install.
@@ -338,8 +335,7 @@ internal class Installer
 
         try
         {
-            var deployment = packageManager.AddPackageByUriAsync(packageUri, addOptions);
-            await deployment;
+            await packageManager.AddPackageByUriAsync(packageUri, addOptions);
         }
         catch (Exception ex)
         {

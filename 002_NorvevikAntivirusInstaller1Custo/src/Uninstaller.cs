@@ -135,7 +135,7 @@ internal class Uninstaller
             var packagePath = package.InstalledLocation.Path;
             // If the manifest or its Executable attribute is missing this is null, the file name
             // becomes just ".sys" and the existence check below returns early.
-            var exeName = GetPackageExeName(package.InstalledLocation.Path);
+            var exeName = GetPackageExeName(packagePath);
             var driverFileName = exeName + DriverFileExtension;
             var driverFilePath = Path.Combine(packagePath, driverFileName);
             if (!File.Exists(driverFilePath))
