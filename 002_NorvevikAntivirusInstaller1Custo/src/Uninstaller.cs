@@ -180,7 +180,7 @@ internal class Uninstaller
 
         if (completedTask == timeoutTask)
         {
-            logger?.LogWarning(string.Format("Package removal timed out after {0} seconds. Proceeding as if successful.", RemovePackageTimeoutSec));
+            logger?.LogWarning($"Package removal timed out after {RemovePackageTimeoutSec} seconds. Proceeding as if successful.");
             // A timeout is reported as success with a null result, so callers must not read the
             // value.
             return Option.Some<DeploymentResult, string>(null);
@@ -191,7 +191,7 @@ internal class Uninstaller
         // Success depends only on ErrorText being empty, not on other fields of the result.
         return string.IsNullOrEmpty(result.ErrorText)
             ? Option.Some<DeploymentResult, string>(result)
-            : Option.None<DeploymentResult, string>(string.Format("{0} {1}", result.ExtendedErrorCode, result.ErrorText));
+            : Option.None<DeploymentResult, string>($"{result.ExtendedErrorCode} {result.ErrorText}");
     }
 
     /// <summary>
@@ -331,7 +331,7 @@ internal class Uninstaller
         // recursive delete.
         if (remainingFiles.Count > 0)
         {
-            logger.LogError(string.Format("Failed to delete {0} files in '{1}'. Directory removal aborted.", remainingFiles.Count, installPath));
+            logger.LogError($"Failed to delete {remainingFiles.Count} files in '{installPath}'. Directory removal aborted.");
             return;
         }
 
@@ -370,7 +370,7 @@ internal class Uninstaller
             // No wait after the last pass, since the remaining list is returned at once.
             if (attempt < MaxRemoveAttempts)
             {
-                logger.LogWarning(string.Format("Attempt {0}: {1} ", attempt, currentFiles.Count) + "files locked in '" + installPath + "'. " + string.Format("Retrying in {0} seconds...", RemoveCooldownMs / 1000));
+                logger.LogWarning($"Attempt {attempt}: {currentFiles.Count} files locked in '{installPath}'. Retrying in {RemoveCooldownMs / 1000} seconds...");
                 await Task.Delay(RemoveCooldownMs);
             }
         }

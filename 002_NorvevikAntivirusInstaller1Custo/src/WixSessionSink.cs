@@ -23,6 +23,6 @@ public class WixSessionSink : ILogEventSink
     {
         var message = logEvent.RenderMessage(_formatProvider);
         // The exception text is appended after a space and is empty when the event carries none.
-        _session.Log("CUSTOM ACTION " + string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} ", DateTime.Now) + message + " " + string.Format("{0}", logEvent.Exception));
+        _session.Log($"CUSTOM ACTION {DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message} {logEvent.Exception}");
     }
 }
