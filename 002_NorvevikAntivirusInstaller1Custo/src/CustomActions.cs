@@ -85,7 +85,7 @@ public class CustomActions
             session.Log("CUSTOM ACTION Initializing services");
             var apiClient = serviceProvider.GetRequiredService<IAntivirusApiClient>();
             var idGenerator = serviceProvider.GetRequiredService<CustomerIdGenerator>();
-            var unInstaller = serviceProvider.GetRequiredService<Uninstaller>();
+            var uninstaller = serviceProvider.GetRequiredService<Uninstaller>();
             var installer = serviceProvider.GetRequiredService<Installer>();
             var logger = serviceProvider.GetRequiredService<ILogger<CustomActions>>();
             
@@ -93,11 +93,11 @@ public class CustomActions
             {
                 // This result is replaced when install also runs, so only the install outcome is
                 // returned in that case.
-                result = unInstaller.UninstallAsync().GetAwaiter().GetResult();
+                result = uninstaller.UninstallAsync().GetAwaiter().GetResult();
             }
             if (isInstall)
             {
-                result = Install(idGenerator, logger, apiClient, silentMode, skipAgreement, unInstaller, installer);
+                result = Install(idGenerator, logger, apiClient, silentMode, skipAgreement, uninstaller, installer);
                 
                 logger.LogInformation($"Installer2 installation result: {result}");
                 if (result != ActionResult.Success)
@@ -105,7 +105,7 @@ public class CustomActions
                     logger.LogInformation("Cleaning is started");
                     // A failed install triggers a cleanup pass, whose own result is ignored so
                     // that the install failure is what gets reported.
-                    unInstaller.UninstallAsync(true).GetAwaiter().GetResult();
+                    uninstaller.UninstallAsync(true).GetAwaiter().GetResult();
                 }
             }
         }
@@ -120,7 +120,7 @@ public class CustomActions
         return result;
     }
 
-    private static ActionResult Install(CustomerIdGenerator idGenerator, ILogger<CustomActions> logger, IAntivirusApiClient apiClient, bool silentMode, bool skipAgreement, Uninstaller unInstaller, Installer installer)
+    private static ActionResult Install(CustomerIdGenerator idGenerator, ILogger<CustomActions> logger, IAntivirusApiClient apiClient, bool silentMode, bool skipAgreement, Uninstaller uninstaller, Installer installer)
     {
         // Read before GetOrCreateCustomerId, which may create the id, so that registration happens
         // only on the first install on a device.
@@ -144,7 +144,7 @@ public class CustomActions
 
         // The main application is installed only if removing the EPP SDK succeeds; an error on
         // that path returns Failure without installing.
-        var uninstallEppSdkTask = unInstaller.UninstallEppSdk().MatchAsync(async _ =>
+        var uninstallEppSdkTask = uninstaller.UninstallEppSdk().MatchAsync(async _ =>
         {
             try
             {
